@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Game {
+    // One part of a stickman
+    public class Body : MonoBehaviour {
+        [HideInInspector]
+        public Ragdoll pRagDoll;
+        // The sprites of this part's bones
+        public GameObject[] bones;
+
+        void Awake() {
+            pRagDoll = GetComponentInParent<Ragdoll>();
+        }
+    }
+}

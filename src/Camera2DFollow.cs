@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Game {
+    public class Camera2DFollow : MonoBehaviour {
+        public Transform target;
+
+        void LateUpdate() {
+            transform.position = new Vector3(target.position.x, target.position.y, transform.position.z);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Game {
+    // The hand that shows the player how to play
+    public class MovingHand : MonoBehaviour {
+    }
+}
