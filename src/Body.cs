@@ -5,7 +5,6 @@ namespace Game {
     public class Body : MonoBehaviour {
         [HideInInspector]
         public Ragdoll pRagDoll;
-        // The sprites of this part's bones
         public GameObject[] bones;
 
         void Awake() {

@@ -2,30 +2,22 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace Game {
-    // Keeps despawned objects to spawn them again instead of instantiating new ones
+    // Spawns a despawned instance of the prefab again before it instantiates a new one
     public static class SimplePool {
-        static Dictionary<GameObject, Stack<GameObject>> pools = new Dictionary<GameObject, Stack<GameObject>>();
-        static Dictionary<GameObject, GameObject> prefabs = new Dictionary<GameObject, GameObject>();
+        static List<(GameObject prefab, GameObject obj)> pool = new List<(GameObject, GameObject)>();
 
         public static GameObject Spawn(GameObject prefab, Vector3 pos, Quaternion rot) {
-            if (pools.TryGetValue(prefab, out Stack<GameObject> pool) && pool.Count > 0) {
-                GameObject obj = pool.Pop();
-                obj.transform.position = pos;
-                obj.transform.rotation = rot;
-                obj.SetActive(true);
-                return obj;
+            GameObject obj = pool.Find(p => p.prefab == prefab && !p.obj.activeSelf).obj;
+            if (obj == null) {
+                obj = Object.Instantiate(prefab, pos, rot);
+                pool.Add((prefab, obj));
             }
-            GameObject spawned = Object.Instantiate(prefab, pos, rot);
-            prefabs[spawned] = prefab;
-            return spawned;
+            obj.transform.position = pos;
+            obj.transform.rotation = rot;
+            obj.SetActive(true);
+            return obj;
         }
 
-        public static void Despawn(GameObject obj) {
-            obj.SetActive(false);
-            GameObject prefab = prefabs[obj];
-            if (!pools.ContainsKey(prefab))
-                pools[prefab] = new Stack<GameObject>();
-            pools[prefab].Push(obj);
-        }
+        public static void Despawn(GameObject obj) => obj.SetActive(false);
     }
 }
