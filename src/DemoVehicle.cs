@@ -14,14 +14,12 @@ namespace Game {
         // Running state
         bool Active;
 
-        /// <summary>
-        /// Each assignment starts a coroutine without stopping the one already running, so
-        /// Accelerate and Brake can both be changing jointMotor at once.
-        /// </summary>
+        // Each assignment stops the other ramp before it starts its own
         public bool active {
             get { return Active; }
             set {
                 Active = value;
+                StopCoroutine(value ? "Brake" : "Accelerate");
                 if (value)
                     StartCoroutine("Accelerate");
                 else

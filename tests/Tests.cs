@@ -56,6 +56,8 @@ public class Tests {
     public void EnteringTheFinishBrakesToAStop() {
         Play("step 300", "enter Finish", "step 300");
         Assert.Equal(0, Wheel.motor.motorSpeed);
+        Play("step 5", "enter Finish", "step 3000");
+        Assert.Equal(0, Wheel.motor.motorSpeed);
     }
 
     [Fact]

@@ -100,6 +100,7 @@ public class MonoBehaviour : Behaviour {
     public void StartCoroutine(string methodName) =>
         Engine.Run(this, methodName, (IEnumerator)GetType().GetMethod(methodName, Engine.Any).Invoke(this, null));
     public void StartCoroutine(IEnumerator routine) => Engine.Run(this, null, routine);
+    public void StopCoroutine(string methodName) => Engine.routines.RemoveAll(r => r.owner == this && r.name == methodName);
 }
 
 public class Rigidbody2D : Component {
@@ -194,10 +195,10 @@ public class WaitForSeconds(float seconds) { internal float seconds = seconds; }
 
 // The player loop: load a scene, play it, step its physics
 public static class Engine {
-    record Routine(MonoBehaviour owner, string name, IEnumerator body) { public float resumeAt; }
+    internal record Routine(MonoBehaviour owner, string name, IEnumerator body) { public float resumeAt; }
     internal const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
     internal static List<GameObject> objects = new();
-    static List<Routine> routines = new();
+    internal static List<Routine> routines = new();
 
     public static void Load() {
         objects.ToList().ForEach(o => o.Kill());
