@@ -47,7 +47,7 @@ namespace Game {
                     }
                 }
             }
-            if (LevelManager.Instance.slowMo) {
+            if (LevelManager.Instance && LevelManager.Instance.slowMo) {
                 SoundManager.Instance.audioComponent.pitch = .5f;
             }
             else

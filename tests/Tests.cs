@@ -137,5 +137,15 @@ public class Tests {
         Assert.Equal(0, Get<Rigidbody2D>("NPC").totalForce.x);
         Assert.False(bomb.activeSelf || Wheel.enabled || Get<HingeJoint2D>("WheelBack").enabled || truck.GetComponent<WheelJoint2D>().enabled || !Find("Explosion(Clone)"));
         Assert.Equal((0.5f, true, 0.25f), (Get<AudioSource>("Sound").pitch, Get<AudioSource>("Sound").isPlaying, Time.timeScale));
+
+        // Without a LevelManager
+        Program.Build();
+        Object.Destroy(Get<LevelManager>("Managers"));
+        Engine.Play();
+        AudioSource sound = Get<AudioSource>("Sound");
+        sound.pitch = 2;
+        Run("bomb Car");
+        Assert.False(Wheel.enabled || Find("Bomb"));
+        Assert.Equal((1f, true), (sound.pitch, sound.isPlaying));
     }
 }
