@@ -142,7 +142,7 @@ namespace Game {
                 StartCoroutine(ParticleEffect(hitEffect, colPos, 2f));
 
                 if (hitForce > 30) {
-                    FindObjectOfType<MovingHand>().gameObject.SetActive(false);
+                    FindObjectOfType<MovingHand>()?.gameObject.SetActive(false);
                     Camera.main.GetComponent<Camera2DFollow>().target = col.transform;
                     StartCoroutine(SlowMoEffect(0.8f, 0.25f));
                 }

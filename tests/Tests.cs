@@ -76,6 +76,9 @@ public class Tests {
         Assert.Equal(0.25f, Time.timeScale);
         Run("step 10");
         Assert.Equal((1f, 0.02f), (Time.timeScale, Time.fixedDeltaTime));
+        Camera.main.GetComponent<Camera2DFollow>().target = Find("Car").transform;
+        Run("hit Ground 8");
+        Assert.Equal(("Ground", 0.25f), (CameraTarget, Time.timeScale));
     }
 
     [Fact]
