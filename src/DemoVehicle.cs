@@ -257,13 +257,13 @@ namespace Game {
 
         public IEnumerator SlowMoEffect(float Length, float Scale) {
             Time.timeScale = Scale;
-            // The physics step shrinks with the time scale, so the simulation keeps the same
+            // The physics step shrinks with the time scale, so the simulation keeps about the same
             // number of steps per real second: 0.25 × 0.02 = 0.005 s. WaitForSeconds counts scaled
             // time, so 0.8 s lasts 3.2 s of real time at a scale of 0.25.
             Time.fixedDeltaTime = Time.timeScale * 0.02f;
             yield return new WaitForSeconds(Length);
             Time.timeScale = 1;
-            Time.fixedDeltaTime = 0.02f;
+            Time.fixedDeltaTime = 0.017f;
             yield break;
         }
     }

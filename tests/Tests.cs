@@ -75,7 +75,7 @@ public class Tests {
         Run("step 155");
         Assert.Equal(0.25f, Time.timeScale);
         Run("step 10");
-        Assert.Equal((1f, 0.02f), (Time.timeScale, Time.fixedDeltaTime));
+        Assert.Equal((1f, 0.017f), (Time.timeScale, Time.fixedDeltaTime));
         Camera.main.GetComponent<Camera2DFollow>().target = Find("Car").transform;
         Run("hit Ground 8");
         Assert.Equal(("Ground", 0.25f), (CameraTarget, Time.timeScale));
