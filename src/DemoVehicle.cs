@@ -93,7 +93,7 @@ namespace Game {
                 // These names must match exactly, because these two hand joints are the ones
                 // pinned to the car body.
                 if (w.gameObject.name == "Hand_r2" || w.gameObject.name == "Hand_l2") {
-                    w.gameObject.GetComponent<FixedJoint2D>().connectedBody = gameObject.GetComponent<Rigidbody2D>();
+                    w.gameObject.GetComponent<FixedJoint2D>().connectedBody = body;
                     Debug.Log("Hand");
                 }
             }
@@ -206,7 +206,7 @@ namespace Game {
             // being destroyed.
             GameObject particlesObj = SimplePool.Spawn(obj, pos, obj.transform.rotation);
 
-            yield return new WaitForSeconds(2);
+            yield return new WaitForSeconds(time);
             SimplePool.Despawn(particlesObj);
         }
 
@@ -264,7 +264,6 @@ namespace Game {
             yield return new WaitForSeconds(Length);
             Time.timeScale = 1;
             Time.fixedDeltaTime = 0.017f;
-            yield break;
         }
     }
 }
