@@ -62,12 +62,12 @@ namespace Game {
             // Falloff is linear. With radius 5, a body 2.5 away gets half the force, and one at 5
             // or beyond gets none. A body exactly at the centre has a zero direction and is not
             // pushed.
-            float calc = 1 - (dir.magnitude / expRadius);
-            if (calc <= 0) {
-                calc = 0;
+            float falloff = 1 - (dir.magnitude / expRadius);
+            if (falloff <= 0) {
+                falloff = 0;
             }
 
-            body.AddForce(dir.normalized * expForce * calc);
+            body.AddForce(dir.normalized * expForce * falloff);
         }
     }
 }
