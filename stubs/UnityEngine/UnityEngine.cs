@@ -78,7 +78,7 @@ public class Component : Object {
     public T[] GetComponentsInChildren<T>() =>
         GetComponents<T>().Concat(transform.children.Where(c => c.gameObject.activeSelf).SelectMany(c => c.GetComponentsInChildren<T>())).ToArray();
     public T GetComponentInParent<T>() =>
-        GetComponent<T>() != null || !transform.parent ? GetComponent<T>() : transform.parent.GetComponentInParent<T>();
+        GetComponent<T>() ?? (transform.parent ? transform.parent.GetComponentInParent<T>() : default);
 }
 
 public class Transform : Component {
